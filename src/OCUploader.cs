@@ -73,10 +73,7 @@ namespace OfficeConnectorClient
             {
                 authForm.setStatusLabel(addin.request.requestInfo.userStrings.uploadPreparingDocument);
             }
-            if (this.addin.request.requestInfo.getNeedAuthDialog())
-            {
-                client.UploadValuesAsync(uri, this.response.getResponseAsNameValueCollection());
-            }
+            client.UploadValuesAsync(uri, this.response.getResponseAsNameValueCollection());
             client.UploadProgressChanged += new UploadProgressChangedEventHandler(ClientUploadProgressChanged);
             client.UploadValuesCompleted += new UploadValuesCompletedEventHandler(ClientUploadProgressCompleted);
         }
