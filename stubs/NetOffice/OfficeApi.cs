@@ -1,4 +1,4 @@
-// Stand-in for NetOffice.OfficeApi: only the types and members that the add-in and the host use.
+// Stand-in for NetOffice.OfficeApi and the Word enums of NetOffice.WordApi: only the types and members that the add-in and the host use.
 namespace NetOffice.OfficeApi
 {
     public interface IRibbonExtensibility

@@ -71,7 +71,7 @@ namespace UploadServer
         }
 
         /// <summary>Checks and stores a posted form (application/x-www-form-urlencoded); returns the answer.</summary>
-        public string receive(string body)
+        private string receive(string body)
         {
             var form = new Dictionary<string, string>();
             foreach (string pair in body.Split('&'))
