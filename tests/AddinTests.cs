@@ -38,7 +38,7 @@ namespace OfficeConnectorClient.Tests
                 Assert.Equal("", session.Ribbon);
                 Assert.Null(session.word.ActiveDocument);
             }
-            AddinSession.WriteArchive("<templateFileName>", "<templateTitle>");
+            AddinSession.WriteArchive("<templateFileName>", "<templateTitle>"); // ocRequestInfo.xml no longer well-formed
             using (var session = new AddinSession().Start())
             {
                 Assert.Equal("", session.Ribbon);
