@@ -136,7 +136,10 @@ namespace OfficeConnectorClient
                 this.validMergeDocument = false;
                 throw;
             }
-            cleanupAfterMerge();
+            finally
+            {
+                cleanupAfterMerge();
+            }
         }
 
         private void prepareOfficeForClientMerge()

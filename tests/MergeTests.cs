@@ -69,6 +69,7 @@ namespace OfficeConnectorClient.Tests
                 Assert.Equal(new[] { "Cannot create a preview. An error has occurred while generating the preview" },
                     AddinSession.Answering(1, () => session.Preview()));
                 Assert.False(File.Exists(session.WorkFolder + "invoice.docx"));
+                Assert.False(File.Exists(session.WorkFolder + "mergeSource.docx"));
             }
         }
     }
