@@ -19,10 +19,10 @@ namespace OfficeConnectorClient.Tests
                 Assert.Equal(new[] { "MERGEFIELD name \\* MERGEFORMAT", "MERGEFIELD amount \\# \"#.##0,00\"", "MERGEFIELD name" },
                     template.Fields.Cast<Field>().Take(3).Select(field => field.Code.Text.Trim()));
 
-                session.Preview();
+                Assert.Empty(AddinSession.Answering(0, () => session.Preview()));
                 Assert.Equal(new[] { "You can only add fields to the template document" }, AddinSession.Answering(1, () => session.AddField("name")));
                 Assert.Same(template, session.word.ActiveDocument);
-                Assert.Equal(7, template.Fields.Count);
+                Assert.Equal(8, template.Fields.Count);
                 Assert.StartsWith(" MERGEFIELD name \\* MERGEFORMAT «name» MERGEFIELD amount",
                     AddinSession.Paragraphs(session.WorkFolder + "Template_invoice.docx")[0]);
             }
@@ -35,13 +35,13 @@ namespace OfficeConnectorClient.Tests
             using (var session = new AddinSession().Start())
             {
                 string work = session.WorkFolder;
-                session.Preview();
+                Assert.Empty(AddinSession.Answering(0, () => session.Preview()));
                 Assert.Equal(work + "invoice.docx", session.word.ActiveDocument.FullName);
                 Assert.False(File.Exists(work + "mergeSource.docx"));
                 string picture = " INCLUDEPICTURE \"" + work + "image" + Path.DirectorySeparatorChar + "photo.png\" ";
                 Assert.Equal(new[] {
-                    "Dear Smith, J.,", "Total: 1,234.50", "Unknown: ", picture, "Item", "Apples", "Item", "Pears", "", "",
-                    "Dear Jones,", "Total: 7.00", "Unknown: ", picture, "Item", "Plums", "Item", "Figs \"dried\"", "" },
+                    "Dear Smith, J.,", "Total: 1,234.50", "Unknown: ", picture, "Item", "Apples", "Item", "Pears", "", "Packed", "Apples", "Packed", "Pears", "", "",
+                    "Dear Jones,", "Total: 7.00", "Unknown: ", picture, "Item", "Plums", "Item", "Figs \"dried\"", "", "Packed", "Plums", "Packed", "Figs \"dried\"", "" },
                     AddinSession.Paragraphs(work + "invoice.docx"));
 
                 Assert.Equal(new[] { "You can only create a preview from the template document" }, AddinSession.Answering(1, () => session.Preview()));
@@ -55,7 +55,7 @@ namespace OfficeConnectorClient.Tests
             using (var session = new AddinSession().Start())
             {
                 session.Preview();
-                Assert.Equal(new[] { "Dear ,", "Total: ", "Unknown: ", "", "Item", "", "" }, AddinSession.Paragraphs(session.WorkFolder + "invoice.docx"));
+                Assert.Equal(new[] { "Dear ,", "Total: ", "Unknown: ", "", "Item", "", "", "Packed", "", "" }, AddinSession.Paragraphs(session.WorkFolder + "invoice.docx"));
             }
         }
 

@@ -54,7 +54,7 @@ namespace OfficeConnectorClient.types
                             int j = 0;
                             foreach (Cell cell in row.Cells)
                             {
-                                cellRanges.Add(j, cell.Range);
+                                cellRanges[j] = cell.Range;
                                 j += 1;
                             }
                             break;
