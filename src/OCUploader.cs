@@ -115,7 +115,7 @@ namespace OfficeConnectorClient
 
         public void ClientUploadProgressCompleted(object sender, UploadValuesCompletedEventArgs e)
         {
-            Byte[] result = e.Result; // Answer from server
+            Byte[] result = e.Error == null && !e.Cancelled ? e.Result : new Byte[0]; // Answer from server
             string resultString = System.Text.Encoding.UTF8.GetString(result);
             this.addin.debugStr("Reply: " + resultString);
             client.Dispose();

@@ -27,10 +27,11 @@ namespace OfficeConnectorClient.Tests
         [Fact]
         public void UploadSendsTheTemplateWithItsFieldsAndTheUsedFields()
         {
-            startServer();
             AddinSession.WriteArchive();
             using (var session = new AddinSession().Start())
             {
+                Assert.Equal(new[] { "Upload failed. Please try again \n" }, AddinSession.Answering(1, () => session.Upload()));
+                startServer();
                 session.AddField("amount");
                 Assert.Equal(new[] { "Upload complete" }, AddinSession.Answering(1, () => session.Upload()));
                 Assert.StartsWith(" MERGEFIELD amount", AddinSession.Paragraphs(received + "/template_1.docx")[0]);
