@@ -37,13 +37,13 @@ namespace OfficeConnectorClient
                 else
                 {
                     documentTemplateFileName = addin.fileManager.getTmpPath() + "template.doc";
+                    documentTemplateFileVersion = DOC_TEMPLATE_VERSION_2003;
                 }
             }
             else
             {
                 documentTemplateFileName = addin.fileManager.getTmpPath() + "template.docx";
                 documentTemplateFileVersion = DOC_TEMPLATE_VERSION_2007;
-                documentTemplateFileVersion = DOC_TEMPLATE_VERSION_2003;
             }
 
             if (!File.Exists(addin.fileManager.getTmpPath() + "data.csv"))

@@ -19,6 +19,7 @@ namespace OfficeConnectorClient.Tests
                 Assert.True(File.Exists(work + "data.csv"));
                 Assert.False(File.Exists(AddinSession.Archive));
                 Assert.Equal("invoice.docx", session.addin.request.requestInfo.templateFileName);
+                Assert.Equal(2007, session.addin.request.documentTemplateFileVersion);
                 Assert.Equal(work + "Template_invoice.docx", session.word.ActiveDocument.FullName);
                 Assert.Equal("Dear  MERGEFIELD name «name»,", AddinSession.Paragraphs(work + "Template_invoice.docx")[0]);
             }
