@@ -39,7 +39,7 @@ namespace OfficeConnectorClient
             }
             catch (Exception e)
             {
-                this.addin.debugStr("Could not open Zipfile " + zipFilePath + " Exception: " + e.Message.ToString());
+                this.addin.debugStr("Could not open Zipfile " + zipFilePath + " Exception: " + e.Message);
                 return (false);
             }
             if (!createOCRequest()) { return false; }

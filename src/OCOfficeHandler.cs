@@ -415,19 +415,19 @@ namespace OfficeConnectorClient
 
         private bool isElementaryMergeField(Field field)
         {
-            if (field.Code.Text.ToString().Trim().Length < 11)
+            if (field.Code.Text.Trim().Length < 11)
             {
                 return false;
             }
             else
             {
-                return field.Code.Text.ToString().Trim().Substring(0, 11).Trim().ToLower() == "mergefield";
+                return field.Code.Text.Trim().Substring(0, 11).Trim().ToLower() == "mergefield";
             }
         }
 
         private string getNameFromMergeField(Field field)
         {
-            string fieldname = field.Code.Text.ToString().Trim().Substring(11).Trim();
+            string fieldname = field.Code.Text.Trim().Substring(11).Trim();
             if (fieldname.IndexOf(' ') == -1)
             {
                 return fieldname;

@@ -71,7 +71,7 @@ namespace OfficeConnectorClient
                 }
                 catch (Exception e)
                 {
-                    addin.debugStr("XML error: " + e.Message.ToString());
+                    addin.debugStr("XML error: " + e.Message);
                     return false;
                 }
             }

@@ -106,7 +106,7 @@ namespace OfficeConnectorClient.types
         }
         private string getNameFromMergeField(Field field)
         {
-            string fieldCode = field.Code.Text.ToString().Trim().Substring(11).Trim();
+            string fieldCode = field.Code.Text.Trim().Substring(11).Trim();
             if (fieldCode.IndexOf(' ') == -1)
             {
                 //a merge field with only a name, no formatting or qualifiers
