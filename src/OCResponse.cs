@@ -38,10 +38,10 @@ namespace OfficeConnectorClient
                 if (allowedhashes.Contains(this.addin.request.requestInfo.passHashAlgorithm))
                 {
                     UTF8Encoding encoder = new UTF8Encoding();
-                    byte[] encryptbytes = encoder.GetBytes(hashedPass);
+                    byte[] passBytes = encoder.GetBytes(hashedPass);
 
                     HashAlgorithm algorithm = (HashAlgorithm)CryptoConfig.CreateFromName(addin.request.requestInfo.passHashAlgorithm);
-                    hashedPass = BitConverter.ToString(algorithm.ComputeHash(encryptbytes)).Replace("-", string.Empty).ToLower();
+                    hashedPass = BitConverter.ToString(algorithm.ComputeHash(passBytes)).Replace("-", string.Empty).ToLower();
                 }
             }
             this.responseValues.Add("passHash", hashedPass);

@@ -90,8 +90,8 @@ namespace OfficeConnectorClient
 
 
             this.addin.officeHandler.prepareDocumentForUpload();
-            var uploadDocumentSize = new FileInfo(this.addin.officeHandler.getUploadTemplateDocumentFileName());
-            if (uploadDocumentSize.Length > (this.addin.request.requestInfo.maxUploadSizeMb * 1000 * 1000))
+            var uploadDocumentFile = new FileInfo(this.addin.officeHandler.getUploadTemplateDocumentFileName());
+            if (uploadDocumentFile.Length > (this.addin.request.requestInfo.maxUploadSizeMb * 1000 * 1000))
             {
                 System.Windows.Forms.MessageBox.Show(String.Format(this.addin.request.requestInfo.userStrings.errorCannotUploadTheDocumentTheFileIsTooLarge, this.addin.request.requestInfo.maxUploadSizeMb), "Office connector", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return false;
