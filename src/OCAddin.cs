@@ -65,7 +65,7 @@ namespace OfficeConnectorClient
 
 
         /// <summary>
-        /// prepare the template document that the user is given as featured amenities of the conenctor functionality
+        /// prepare the template document that the user edits with the connector's functions
         /// </summary>
         private void Addin_OnStartupComplete(ref Array custom)
         {
